@@ -12,7 +12,7 @@ namespace GalsaRex
     /// Maps a device to the localized name of its type. Each app setting lists device type strings
     /// separated by "|", matched case-insensitively. A missing or blank setting matches nothing.
     /// </summary>
-    [ValueConversion(typeof(TalbeDex.Device), typeof(Uri))]
+    [ValueConversion(typeof(WDUPnP.Device), typeof(Uri))]
     public class DeviceTypeToTypeNameConverter : IValueConverter
     {
         //
@@ -28,7 +28,7 @@ namespace GalsaRex
             if (value != null)
             {
                 var text = string.Empty;
-                var device = value as TalbeDex.Device;
+                var device = value as WDUPnP.Device;
                 var setting = ConfigurationManager.AppSettings["MediaRenderer"];
                 var values = string.IsNullOrWhiteSpace(setting) ? new string[] { } : setting.ToLower().Split(new[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
                 
@@ -47,15 +47,15 @@ namespace GalsaRex
                 // The order of the checks decides the result when a type is listed under more than
                 // one setting. MediaRenderer wins, then MediaServer, MediaPlayer, NAS and gateway.
                 if (values.Contains(device.Type.ToLower()))
-                    text = LormeVia.LocaleMgr.Instance.LookupString("MEDIARENDERER_TEXT_inf");
+                    text = WDLocale.LocaleMgr.Instance.LookupString("MEDIARENDERER_TEXT_inf");
                 else if (values2.Contains(device.Type.ToLower()))
-                    text = LormeVia.LocaleMgr.Instance.LookupString("MEDIASERVER_TEXT_inf");
+                    text = WDLocale.LocaleMgr.Instance.LookupString("MEDIASERVER_TEXT_inf");
                 else if (values3.Contains(device.Type.ToLower()))
-                    text = LormeVia.LocaleMgr.Instance.LookupString("MEDIAPLAYER_TEXT_inf");
+                    text = WDLocale.LocaleMgr.Instance.LookupString("MEDIAPLAYER_TEXT_inf");
                 else if (values4.Contains(device.Type.ToLower()))
-                    text = LormeVia.LocaleMgr.Instance.LookupString("NAS_TEXT_inf");
+                    text = WDLocale.LocaleMgr.Instance.LookupString("NAS_TEXT_inf");
                 else if (values5.Contains(device.Type.ToLower()))
-                    text = LormeVia.LocaleMgr.Instance.LookupString("IG_TEXT_inf");
+                    text = WDLocale.LocaleMgr.Instance.LookupString("IG_TEXT_inf");
 
                 // An unmatched type gives an empty string, not null, so the binding shows blank
                 // text.

@@ -21,12 +21,12 @@ namespace GalsaRex
             switch (status)
             {
                 case 0:
-                    return LormeVia.LocaleMgr.Instance.LookupString("TOGGLEIDENTIFYLED_ON_btn");
+                    return WDLocale.LocaleMgr.Instance.LookupString("TOGGLEIDENTIFYLED_ON_btn");
 
                 case 1:
-                    return LormeVia.LocaleMgr.Instance.LookupString("TOGGLEIDENTIFYLED_OFF_btn");
+                    return WDLocale.LocaleMgr.Instance.LookupString("TOGGLEIDENTIFYLED_OFF_btn");
             }
-            return LormeVia.LocaleMgr.Instance.LookupString("TOGGLEIDENTIFYLED_ON_btn");
+            return WDLocale.LocaleMgr.Instance.LookupString("TOGGLEIDENTIFYLED_ON_btn");
         }
         //
         // Summary:

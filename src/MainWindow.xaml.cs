@@ -7,9 +7,8 @@ using System.Windows.Controls;
 using System.ComponentModel;
 using System.Windows.Input;
 using System.Windows.Threading;
-using ManagedWinapi.Net;
-using DalreZo;
-using TalbeDex;
+using WDUtilities;
+using WDUPnP;
 using System.Windows.Media;
 using Microsoft.Win32;
 using System.Threading.Tasks;
@@ -138,7 +137,7 @@ namespace GalsaRex
             try 
             {
                 // Set the font
-                this.FontFamily = LormeVia.LocaleMgr.Instance.Font;
+                this.FontFamily = WDLocale.LocaleMgr.Instance.Font;
             }
             catch { }
            
@@ -423,7 +422,7 @@ namespace GalsaRex
                 if (value)
                 {
                     // display product warning message
-                    MessageBox.Show(System.Windows.Application.Current.MainWindow, LormeVia.LocaleMgr.Instance.LookupString("VIEWALLDEVICES_TEXT_inf", "Default"), LormeVia.LocaleMgr.Instance.LookupString("VIEWALLDEVICES_CAPTION_inf", "Default"), MessageBoxButton.OK, MessageBoxImage.None);
+                    MessageBox.Show(System.Windows.Application.Current.MainWindow, WDLocale.LocaleMgr.Instance.LookupString("VIEWALLDEVICES_TEXT_inf", "Default"), WDLocale.LocaleMgr.Instance.LookupString("VIEWALLDEVICES_CAPTION_inf", "Default"), MessageBoxButton.OK, MessageBoxImage.None);
                 }
             }
         }
@@ -726,6 +725,14 @@ namespace GalsaRex
 
         public String Copyright { get { return App.Copyright; } }
 
+        public string DeviceInfo { get { return WDLocale.LocaleMgr.Instance.LookupString("DEVICEINFO_btn", "Default"); } }
+
+        public string MapNetworkDrive { get { return WDLocale.LocaleMgr.Instance.LookupString("MAPNETWORKDRIVE_btn", "Default"); } }
+
+        public string BrowseNetworkDrive { get { return WDLocale.LocaleMgr.Instance.LookupString("BROWSENETWORKDRIVE_btn", "Default"); } }
+
+        public string CreateDesktopShortcut { get { return WDLocale.LocaleMgr.Instance.LookupString("CREATEDESKTOPSHORTCUT_btn", "Default"); } }
+
 
         public bool CanConfigure
         {
@@ -841,7 +848,7 @@ namespace GalsaRex
         {
             if (ViewAllDevices == true)
             {
-                if (device.Manufacturer.Contains("Western Digital Corporation"))
+                if (device.Manufacturer.Contains("ObsaVio Corporation"))
                 {
 
                     if (IsMediaRenderer(device) == true)
@@ -860,7 +867,7 @@ namespace GalsaRex
                 
             }
 
-            if (QualeTix == true && device.Manufacturer.Contains("Western Digital Corporation"))
+            if (QualeTix == true && device.Manufacturer.Contains("ObsaVio Corporation"))
             {
                 if (IsMediaRenderer(device) == true)
                     return true;
@@ -875,7 +882,7 @@ namespace GalsaRex
             }
 
 
-            if (ObleTor == true && device.Manufacturer.Contains("Western Digital Corporation"))
+            if (ObleTor == true && device.Manufacturer.Contains("ObsaVio Corporation"))
             {
                 if (ViewMediaRenderers == true && IsMediaRenderer(device) == true)
                     return true;

@@ -41,6 +41,7 @@ namespace GalsaRex
             NERR_UnknownDevDir = (NERR_BASE + 16),
             NERR_DuplicateShare = (NERR_BASE + 18),
             NERR_BufTooSmall = (NERR_BASE + 23),
+            NERR_NetNameNotFound = (NERR_BASE + 210),
         }
 
         public enum SHARE_TYPE : uint

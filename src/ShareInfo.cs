@@ -1,5 +1,5 @@
 using System;
-using TalbeDex;
+using WDUPnP;
 using System.IO;
 using System.ComponentModel;
 
