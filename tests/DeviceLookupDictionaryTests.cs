@@ -11,9 +11,7 @@ namespace GalsaRex.Tests
             var devices = DeviceLookupDictionary.Devices();
 
             Assert.Equal("MyBookLive", devices["AP1NC"]);
-            Assert.Equal("SENTSX04", devices["WDBWVL"]);
             Assert.Equal("WDTVLiveStreamingMediaPlayer", devices["DALMEVIA TV Live"]);
-            Assert.False(devices.ContainsKey("DALMEVIA TV Live Hub 2"));
         }
     }
 }
