@@ -132,7 +132,7 @@ namespace WDUPnP
                 using (UdpClient client = new UdpClient(0))
                 {
                     byte[] search = Encoding.ASCII.GetBytes(string.Format("M-SEARCH * HTTP/1.1\r\nHOST: {0}\r\nMAN: \"ssdp:discover\"\r\nMX: {1}\r\nST: upnp:rootdevice\r\n\r\n",
-                                                                          SearchEndpoint, Math.Max(1, (int)SearchWait.TotalSeconds)));
+                                                                          SearchEndpoint, Math.Max(1, (int)SearchWait.TotalSeconds - 1)));
                     client.Send(search, search.Length, SearchEndpoint);
                     DateTime end = DateTime.UtcNow + SearchWait;
                     for (TimeSpan left = SearchWait; left > TimeSpan.Zero; left = end - DateTime.UtcNow)
