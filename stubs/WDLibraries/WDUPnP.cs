@@ -222,14 +222,14 @@ namespace WDUPnP
             List<Device> devices;
             try
             {
-                devices = ReadDescription(location);
+                devices = ReadDescription(location, _StopOnFirstDevice);
             }
             catch
             {
                 return;
             }
 
-            foreach (Device device in _StopOnFirstDevice ? devices.Take(1) : devices)
+            foreach (Device device in devices)
             {
                 if (ExcludedDeviceTypes.Contains(device.Type.ToLower()))
                     continue;
@@ -244,9 +244,10 @@ namespace WDUPnP
         }
 
         /// <summary>
-        /// The root device of the description at location, then the devices embedded in it.
+        /// The root device of the description at location, then, unless stopOnFirstDevice, the
+        /// devices embedded in it.
         /// </summary>
-        private static List<Device> ReadDescription(string location)
+        private static List<Device> ReadDescription(string location, bool stopOnFirstDevice)
         {
             Uri url = new Uri(location);
             XElement root = XElement.Parse(Download(url));
@@ -289,6 +290,8 @@ namespace WDUPnP
                     device.Services[service.Type] = service;
                 }
                 devices.Add(device);
+                if (stopOnFirstDevice)
+                    break;
             }
             return devices;
         }
