@@ -1,9 +1,11 @@
 // Replacement for the maker's WDUPnP library, which is not available: only the members that
 // GalsaRex calls. It finds devices by SSDP, reads their descriptions and their services' SCPDs over
-// HTTP, and follows their alive and byebye announcements.
+// HTTP, and follows their alive and byebye announcements. The appSettings SSDPSearchEndpoint and
+// SSDPNotifyEndpoint ("address:port") can point it elsewhere than the SSDP multicast group.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -104,10 +106,10 @@ namespace WDUPnP
         public List<string> ExcludedDeviceTypes { get; set; } = new List<string>();
 
         /// <summary>Where Refresh sends its M-SEARCH.</summary>
-        public IPEndPoint SearchEndpoint { get; set; } = new IPEndPoint(IPAddress.Parse("239.255.255.250"), 1900);
+        public IPEndPoint SearchEndpoint { get; set; } = Endpoint(ConfigurationManager.AppSettings["SSDPSearchEndpoint"]);
 
         /// <summary>Where MonitorBroadcast listens for NOTIFY; a multicast group is joined.</summary>
-        public IPEndPoint NotifyEndpoint { get; set; } = new IPEndPoint(IPAddress.Parse("239.255.255.250"), 1900);
+        public IPEndPoint NotifyEndpoint { get; set; } = Endpoint(ConfigurationManager.AppSettings["SSDPNotifyEndpoint"]);
 
         /// <summary>How long Refresh waits for the answers to its M-SEARCH.</summary>
         public TimeSpan SearchWait { get; set; } = TimeSpan.FromSeconds(3);
@@ -344,6 +346,15 @@ namespace WDUPnP
                     headers[line.Substring(0, colon).Trim().ToLowerInvariant()] = line.Substring(colon + 1).Trim();
             }
             return headers;
+        }
+
+        /// <summary>The endpoint "address:port" of a setting; a missing or empty one is the SSDP multicast group.</summary>
+        private static IPEndPoint Endpoint(string setting)
+        {
+            if (string.IsNullOrWhiteSpace(setting))
+                return new IPEndPoint(IPAddress.Parse("239.255.255.250"), 1900);
+            int colon = setting.LastIndexOf(':');
+            return new IPEndPoint(IPAddress.Parse(setting.Substring(0, colon).Trim()), int.Parse(setting.Substring(colon + 1)));
         }
 
         /// <summary>The device's UDN, from a USN such as uuid:x::upnp:rootdevice.</summary>
