@@ -75,7 +75,12 @@ namespace GalsaRex
             {
                 link = CurrentDevice.DocumentURL + "web";
             }
-            WindowHelper.ShellExecute(IntPtr.Zero, "open", link, String.Empty, String.Empty, WindowHelper.ShowCommands.SW_SHOWNORMAL);
+            // The device names the link, so only a web address is handed to the shell.
+            Uri uri;
+            if (Uri.TryCreate(link, UriKind.Absolute, out uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
+            {
+                WindowHelper.ShellExecute(IntPtr.Zero, "open", uri.AbsoluteUri, String.Empty, String.Empty, WindowHelper.ShowCommands.SW_SHOWNORMAL);
+            }
         }
 
         static void OnMapSharesFinished(Boolean success)
