@@ -43,7 +43,7 @@ namespace GalsaRex
             // This blocks the pool thread until the discovery refresh returns. It is started from
             // a task so the UI thread stays responsive. Progress is reported back through the
             // DeviceAdded and DiscoveryFinished events.
-            upnpDiscovery.Refresh(forceRefresh:true, stopOnFirstDevice:true);
+            upnpDiscovery.Refresh(forceRefresh:true, stopOnFirstDevice:false);
         };
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using StandIn;
 using WDUPnP;
@@ -33,7 +34,7 @@ namespace GalsaRex.Tests
                 Device found = null;
                 upnp.DeviceAdded += added => found = added;
 
-                upnp.Refresh(forceRefresh: true, stopOnFirstDevice: true);
+                upnp.Refresh(forceRefresh: true, stopOnFirstDevice: false);
 
                 Assert.Equal(new[] { "added Cloud", "finished" }, events);
                 Assert.Equal("127.0.0.1", found.IP);
@@ -50,9 +51,39 @@ namespace GalsaRex.Tests
                 Assert.Equal("LEDStatus", led.Actions["SetLEDStatus"].Arguments["LEDStatus"].Name);
 
                 // A known device is not reported again unless the refresh is forced.
-                upnp.Refresh(forceRefresh: false, stopOnFirstDevice: true);
-                upnp.Refresh(forceRefresh: true, stopOnFirstDevice: true);
+                upnp.Refresh(forceRefresh: false, stopOnFirstDevice: false);
+                upnp.Refresh(forceRefresh: true, stopOnFirstDevice: false);
                 Assert.Equal(new[] { "added Cloud", "finished", "finished", "added Cloud", "finished" }, events);
+            }
+        }
+
+        [Fact]
+        public void RefreshReportsEveryDeviceThatAnswers()
+        {
+            using (StandInDevice first = new StandInDevice("Cloud", "ObsaVio Corporation", "MyCloud", NasType))
+            using (StandInDevice second = new StandInDevice("Mirror", "ObsaVio Corporation", "MyCloudMirror", NasType))
+            using (UdpClient network = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                List<string> events = new List<string>();
+                UPnP upnp = Discovery(first, events);
+                upnp.SearchEndpoint = (IPEndPoint)network.Client.LocalEndPoint;
+                // Both devices answer the one M-SEARCH, as on a network.
+                new Thread(() =>
+                {
+                    IPEndPoint searcher = null;
+                    network.Receive(ref searcher);
+                    foreach (StandInDevice device in new[] { first, second })
+                    {
+                        byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nLOCATION: " + device.Location + "\r\nST: upnp:rootdevice\r\nUSN: " + device.UDN + "::upnp:rootdevice\r\n\r\n");
+                        network.Send(answer, answer.Length, searcher);
+                    }
+                }).Start();
+
+                // As MainWindow's DoDiscoveryRefresh calls it.
+                upnp.Refresh(forceRefresh: true, stopOnFirstDevice: false);
+
+                events.Sort();
+                Assert.Equal(new[] { "added Cloud", "added Mirror", "finished" }, events);
             }
         }
 
@@ -65,7 +96,7 @@ namespace GalsaRex.Tests
                 UPnP upnp = Discovery(standIn, events);
                 upnp.ExcludedDeviceTypes = new List<string> { NasType.ToLower() };
 
-                upnp.Refresh(forceRefresh: true, stopOnFirstDevice: true);
+                upnp.Refresh(forceRefresh: true, stopOnFirstDevice: false);
 
                 Assert.Equal(new[] { "finished" }, events);
             }

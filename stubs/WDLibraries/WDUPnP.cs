@@ -115,9 +115,10 @@ namespace WDUPnP
         public TimeSpan SearchWait { get; set; } = TimeSpan.FromSeconds(3);
 
         /// <summary>
-        /// Searches for root devices, reads each one not known yet, reports it, and then raises
-        /// DiscoveryFinished. forceRefresh forgets the devices known before; stopOnFirstDevice
-        /// reports a description's root device without the devices embedded in it.
+        /// Searches for root devices, reads each one not known yet, reports it with the devices
+        /// embedded in it, and then raises DiscoveryFinished. forceRefresh forgets the devices known
+        /// before; stopOnFirstDevice ends the search at the first device that answers and reports
+        /// its root device alone.
         /// </summary>
         public void Refresh(bool forceRefresh, bool stopOnFirstDevice)
         {
@@ -143,7 +144,11 @@ namespace WDUPnP
                         IPEndPoint sender = null;
                         Dictionary<string, string> headers = ReadHeaders(client.Receive(ref sender));
                         if (headers.ContainsKey("location") && headers.ContainsKey("usn"))
+                        {
                             locations[Udn(headers["usn"])] = headers["location"];
+                            if (stopOnFirstDevice)
+                                break;
+                        }
                     }
                 }
             }
