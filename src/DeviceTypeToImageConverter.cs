@@ -105,9 +105,9 @@ namespace GalsaRex
             }
             catch (Exception excpetion)
             {
-                // Logging reads device properties again, so the logging call itself can throw when
-                // device or one of its fields is null.
-                Console.WriteLine("DeviceTypeToImageConverter.Convert: Failed to find matching image resource for " + device.Manufacturer + " " + device.ModelNumber + " " + device.ModelName, excpetion);
+                // The names are arguments, not part of the format, and device is null for a value
+                // that is not a device.
+                Console.WriteLine("DeviceTypeToImageConverter.Convert: Failed to find matching image resource for {0} {1} {2}: {3}", device?.Manufacturer, device?.ModelNumber, device?.ModelName, excpetion);
             }
 
             return null;

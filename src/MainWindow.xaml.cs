@@ -48,8 +48,8 @@ namespace GalsaRex
 
         /// <summary>
         /// Runs on a pool thread. The array must hold the device, the UI dispatcher and the window,
-        /// in that order. Exceptions are swallowed, so a failed enumeration leaves the share list
-        /// unchanged.
+        /// in that order. A failed enumeration counts as no shares, so the share list is still
+        /// rebuilt; other exceptions are swallowed.
         /// </summary>
         private static Action<object> EnumerateSharesTask = delegate(object obj)
         {
@@ -62,7 +62,15 @@ namespace GalsaRex
                 if (inputArgs == null || device == null || dispatcher == null || mainWindow == null)
                     return;
 
-                List<string> shares = NetworkAPI.EnumNetDiskShares(device.IP);
+                List<string> shares = null;
+                try
+                {
+                    shares = NetworkAPI.EnumNetDiskShares(device.IP);
+                }
+                catch (Exception ex)
+                {
+                    string s = ex.ToString();
+                }
 
                 // The share list is stored on the device's Tag so that a device carries its last
                 // enumeration result. That list is the object locked here and in
@@ -72,8 +80,9 @@ namespace GalsaRex
                 lock (device.Tag)
                 {
                     List<ShareInfo> deviceShares = device.Tag as List<ShareInfo>;
-                    // The list is cleared before it is refilled, so a null result from the network
-                    // call leaves the device with an empty share list rather than stale entries.
+                    // The list is cleared before it is refilled, so a null result or a failure of
+                    // the network call leaves the device with an empty share list rather than stale
+                    // entries.
                     deviceShares.Clear();
                     if (shares != null)
                     {

@@ -78,7 +78,7 @@ namespace GalsaRex
                 }
                 startinfo.Arguments = string.Format("\"{0}\" \"{1}\"", arg, folder);
                 startinfo.WindowStyle = ProcessWindowStyle.Hidden;
-                Process process = Process.Start(startinfo);
+                using Process process = Process.Start(startinfo);
                 process.WaitForExit();
                 e.Result = process.ExitCode;
 
@@ -89,13 +89,13 @@ namespace GalsaRex
                     {
                         // Execute it.
                         string argument = string.Format("/i \"{0}\"", msi);
-                        Process.Start("msiexec", argument);
+                        Process.Start("msiexec", argument)?.Dispose();
                         return;
                     }
                     foreach (string exe in Directory.EnumerateFiles(folder, "*.exe"))
                     {
                         // Execute it.
-                        Process.Start(exe);
+                        Process.Start(exe)?.Dispose();
                         break;
                     }
                 }
@@ -116,6 +116,10 @@ namespace GalsaRex
             Application.Current.MainWindow.Cursor = null;
             ((UIElement)Application.Current.MainWindow.Content).IsEnabled = true;
 
+            // Result may not be read once the extraction has thrown.
+            if (e.Error != null)
+                throw e.Error;
+
             if (e.Result == null)
                 return;
 
@@ -125,9 +129,6 @@ namespace GalsaRex
             {
                 Application.Current.MainWindow.Close();
             }
-
-            if (e.Error != null)
-                throw e.Error;
         }
 
         public static void OnUpdateAvailable(string version, string readmeUrl)

@@ -330,7 +330,10 @@ namespace GalsaRex
                         request.Headers.Add("SOAPACTION", String.Format("\"{0}#{1}\"", service.Type, action.Name));
                         request.ContentType = "text/xml; charset=\"utf-8\"";
                         request.ContentLength = bytes.Length;
-                        request.GetRequestStream().Write(bytes, 0, bytes.Length);
+                        using (Stream requestStream = request.GetRequestStream())
+                        {
+                            requestStream.Write(bytes, 0, bytes.Length);
+                        }
                         using (WebResponse response = request.GetResponse())
                         {
                             using (Stream stream = response.GetResponseStream())
@@ -377,7 +380,10 @@ namespace GalsaRex
                         request.Headers.Add("SOAPACTION", String.Format("\"{0}#{1}\"", service.Type, action.Name));
                         request.ContentType = "text/xml; charset=\"utf-8\"";
                         request.ContentLength = bytes.Length;
-                        request.GetRequestStream().Write(bytes, 0, bytes.Length);
+                        using (Stream requestStream = request.GetRequestStream())
+                        {
+                            requestStream.Write(bytes, 0, bytes.Length);
+                        }
                         using (WebResponse response = request.GetResponse())
                         {
                             using (Stream stream = response.GetResponseStream())
