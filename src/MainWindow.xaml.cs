@@ -218,8 +218,8 @@ namespace GalsaRex
             switch (e.PropertyName)
             {
                 case "ViewAllDevices":
-                case "QualeTix":
-                case "ObleTor":
+                case "ViewAllWDDevices":
+                case "ViewFilteredWDDevices":
                     _FilteredDevices.Clear();
                     foreach (Device device in _AllDevices)
                     {
@@ -436,29 +436,29 @@ namespace GalsaRex
             }
         }
 
-        public bool QualeTix
+        public bool ViewAllWDDevices
         {
             get
             {
-                return Properties.Settings.Default.QualeTix;
+                return Properties.Settings.Default.ViewAllWDDevices;
             }
             set
             {
-                Properties.Settings.Default.QualeTix = value;
+                Properties.Settings.Default.ViewAllWDDevices = value;
                 Properties.Settings.Default.Save();
                 RefreshRadioButtons();
             }
         }
 
-        public bool ObleTor
+        public bool ViewFilteredWDDevices
         {
             get
             {
-                return Properties.Settings.Default.ObleTor;
+                return Properties.Settings.Default.ViewFilteredWDDevices;
             }
             set
             {
-                Properties.Settings.Default.ObleTor = value;
+                Properties.Settings.Default.ViewFilteredWDDevices = value;
                 Properties.Settings.Default.Save();
                 RefreshRadioButtons();
             }
@@ -472,7 +472,7 @@ namespace GalsaRex
         {
             get
             {
-                if (Properties.Settings.Default.ObleTor == false)
+                if (Properties.Settings.Default.ViewFilteredWDDevices == false)
                     return false;
 
                 return !Properties.Settings.Default.filters.Contains("MediaRenderer");
@@ -492,8 +492,8 @@ namespace GalsaRex
 
                 Properties.Settings.Default.Save();
                 OnPropertyChanged("ViewAllDevices");
-                OnPropertyChanged("QualeTix");
-                OnPropertyChanged("ObleTor");
+                OnPropertyChanged("ViewAllWDDevices");
+                OnPropertyChanged("ViewFilteredWDDevices");
                 OnPropertyChanged("ViewMediaRenderers");
             }
         }
@@ -502,7 +502,7 @@ namespace GalsaRex
         {
             get
             {
-                if (Properties.Settings.Default.ObleTor == false)
+                if (Properties.Settings.Default.ViewFilteredWDDevices == false)
                     return false;
 
                 return !Properties.Settings.Default.filters.Contains("MediaServer");
@@ -519,8 +519,8 @@ namespace GalsaRex
                 }
                 Properties.Settings.Default.Save();
                 OnPropertyChanged("ViewAllDevices");
-                OnPropertyChanged("QualeTix");
-                OnPropertyChanged("ObleTor");
+                OnPropertyChanged("ViewAllWDDevices");
+                OnPropertyChanged("ViewFilteredWDDevices");
                 OnPropertyChanged("ViewMediaServers");
             }
         }
@@ -529,7 +529,7 @@ namespace GalsaRex
         {
             get
             {
-                if (Properties.Settings.Default.ObleTor == false)
+                if (Properties.Settings.Default.ViewFilteredWDDevices == false)
                     return false;
 
                 return !Properties.Settings.Default.filters.Contains("MediaPlayer");
@@ -546,8 +546,8 @@ namespace GalsaRex
                 }
                 Properties.Settings.Default.Save();
                 OnPropertyChanged("ViewAllDevices");
-                OnPropertyChanged("QualeTix");
-                OnPropertyChanged("ObleTor");
+                OnPropertyChanged("ViewAllWDDevices");
+                OnPropertyChanged("ViewFilteredWDDevices");
                 OnPropertyChanged("ViewMediaPlayers");
             }
         }
@@ -556,7 +556,7 @@ namespace GalsaRex
         {
             get
             {
-                if (Properties.Settings.Default.ObleTor == false)
+                if (Properties.Settings.Default.ViewFilteredWDDevices == false)
                     return false;
 
                 return !Properties.Settings.Default.filters.Contains("NetworkAttachedStorage");
@@ -573,8 +573,8 @@ namespace GalsaRex
                 }
                 Properties.Settings.Default.Save();
                 OnPropertyChanged("ViewAllDevices");
-                OnPropertyChanged("QualeTix");
-                OnPropertyChanged("ObleTor");
+                OnPropertyChanged("ViewAllWDDevices");
+                OnPropertyChanged("ViewFilteredWDDevices");
                 OnPropertyChanged("ViewNetworkAttachedStorage");
             }
         }
@@ -583,7 +583,7 @@ namespace GalsaRex
         {
             get
             {
-                if (Properties.Settings.Default.ObleTor == false)
+                if (Properties.Settings.Default.ViewFilteredWDDevices == false)
                     return false;
 
                 return !Properties.Settings.Default.filters.Contains("ViewInternetGatewayDevices");
@@ -600,8 +600,8 @@ namespace GalsaRex
                 }
                 Properties.Settings.Default.Save();
                 OnPropertyChanged("ViewAllDevices");
-                OnPropertyChanged("QualeTix");
-                OnPropertyChanged("ObleTor");
+                OnPropertyChanged("ViewAllWDDevices");
+                OnPropertyChanged("ViewFilteredWDDevices");
                 OnPropertyChanged("ViewInternetGatewayDevices");
             }
         }
@@ -876,7 +876,7 @@ namespace GalsaRex
                 
             }
 
-            if (QualeTix == true && device.Manufacturer.Contains("ObsaVio Corporation"))
+            if (ViewAllWDDevices == true && device.Manufacturer.Contains("ObsaVio Corporation"))
             {
                 if (IsMediaRenderer(device) == true)
                     return true;
@@ -891,7 +891,7 @@ namespace GalsaRex
             }
 
 
-            if (ObleTor == true && device.Manufacturer.Contains("ObsaVio Corporation"))
+            if (ViewFilteredWDDevices == true && device.Manufacturer.Contains("ObsaVio Corporation"))
             {
                 if (ViewMediaRenderers == true && IsMediaRenderer(device) == true)
                     return true;
@@ -944,8 +944,8 @@ namespace GalsaRex
         protected void RefreshRadioButtons()
         {
             OnPropertyChanged("ViewAllDevices");
-            OnPropertyChanged("QualeTix");
-            OnPropertyChanged("ObleTor");
+            OnPropertyChanged("ViewAllWDDevices");
+            OnPropertyChanged("ViewFilteredWDDevices");
             OnPropertyChanged("ViewMediaRenderers");
             OnPropertyChanged("ViewMediaServers");
             OnPropertyChanged("ViewMediaPlayers");

@@ -49,24 +49,24 @@ namespace GalsaRex.Properties {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("True")]
-        public bool QualeTix {
+        public bool ViewAllWDDevices {
             get {
-                return ((bool)(this["QualeTix"]));
+                return ((bool)(this["ViewAllWDDevices"]));
             }
             set {
-                this["QualeTix"] = value;
+                this["ViewAllWDDevices"] = value;
             }
         }
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("False")]
-        public bool ObleTor {
+        public bool ViewFilteredWDDevices {
             get {
-                return ((bool)(this["ObleTor"]));
+                return ((bool)(this["ViewFilteredWDDevices"]));
             }
             set {
-                this["ObleTor"] = value;
+                this["ViewFilteredWDDevices"] = value;
             }
         }
         
