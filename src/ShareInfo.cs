@@ -37,7 +37,7 @@ namespace GalsaRex
                     // The match ignores case. If several letters map to the share, the last one
                     // found wins.
                     if (string.Compare(unc, share, true) == 0)
-                        Letter2 = drive.RootDirectory.Name.TrimEnd(Path.DirectorySeparatorChar);
+                        DisplayLetter = drive.RootDirectory.Name.TrimEnd(Path.DirectorySeparatorChar);
                 }
             }
         }
@@ -51,17 +51,17 @@ namespace GalsaRex
         public string Name { get; set; }
 
         /// <summary>
-        /// Letter2 holds the display form " (Z:)". Setting it also sets Letter to the bare value.
-        /// Only Letter2 raises a change notification.
+        /// DisplayLetter holds the display form " (Z:)". Setting it also sets Letter to the bare
+        /// value. Only DisplayLetter raises a change notification.
         /// </summary>
-        public string Letter2
+        public string DisplayLetter
         {
             get { return _letter; }
             set
             {
                 Letter = value;
                 _letter = string.Format(" ({0})", value);
-                OnPropertyChanged("Letter2");
+                OnPropertyChanged("DisplayLetter");
             }
         }
         

@@ -70,7 +70,7 @@ namespace GalsaRex
             switch (err)
             {
                 case NetworkAPI.ErrorCodes.ERROR_SUCCESS:
-                    info.Letter2 = letter;
+                    info.DisplayLetter = letter;
                     break;
                 case NetworkAPI.ErrorCodes.ERROR_ACCESS_DENIED: // Known problem with Mac TimeMachine shares. Need to credentials to mount the share!
                 case NetworkAPI.ErrorCodes.NERR_Session_Credential_Conflict: // Lost connection to Mac TimeMachine

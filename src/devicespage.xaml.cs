@@ -155,7 +155,7 @@ namespace GalsaRex
                         switch ((NetworkAPI.ErrorCodes)(UInt32)result)
                         {
                             case NetworkAPI.ErrorCodes.ERROR_SUCCESS:
-                                share.Letter2 = availableLetters[0];
+                                share.DisplayLetter = availableLetters[0];
                                 ++index;
                                 break;
                             case NetworkAPI.ErrorCodes.ERROR_ACCESS_DENIED:

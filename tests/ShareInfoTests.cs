@@ -21,8 +21,8 @@ namespace GalsaRex.Tests
             }
             Assert.Equal(new[] { "Music", "photos", "public" }, new[] { shares[0].Name, shares[1].Name, shares[2].Name });
 
-            shares[2].Letter2 = "Z:";
-            Assert.Equal(" (Z:)", shares[2].Letter2);
+            shares[2].DisplayLetter = "Z:";
+            Assert.Equal(" (Z:)", shares[2].DisplayLetter);
             Assert.Equal("Z:", shares[2].Letter);
             Assert.Equal("public (Z:)", shares[2].ToString());
         }
