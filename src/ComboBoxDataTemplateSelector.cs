@@ -6,7 +6,7 @@ namespace GalsaRex
     /// <summary>
     /// A ComboBox shows its selected item with one template and its drop-down rows with another.
     /// </summary>
-    class MochiComboBoxDataTemplateSelector : DataTemplateSelector
+    class ComboBoxDataTemplateSelector : DataTemplateSelector
     {
         public override DataTemplate SelectTemplate(object item, DependencyObject container)
         {
@@ -16,7 +16,7 @@ namespace GalsaRex
             if (presenter.TemplatedParent is ComboBox)
                 return (DataTemplate)presenter.FindResource("DriveLetterItem");
             
-            return (DataTemplate)presenter.FindResource("MochiDriveLetterComboBoxItem");
+            return (DataTemplate)presenter.FindResource("DriveLetterComboBoxItem");
         }
     }
 }
