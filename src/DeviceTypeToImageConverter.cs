@@ -103,11 +103,11 @@ namespace GalsaRex
                     return uri;
                 }
             }
-            catch (Exception excpetion)
+            catch (Exception exception)
             {
                 // The names are arguments, not part of the format, and device is null for a value
                 // that is not a device.
-                Console.WriteLine("DeviceTypeToImageConverter.Convert: Failed to find matching image resource for {0} {1} {2}: {3}", device?.Manufacturer, device?.ModelNumber, device?.ModelName, excpetion);
+                Console.WriteLine("DeviceTypeToImageConverter.Convert: Failed to find matching image resource for {0} {1} {2}: {3}", device?.Manufacturer, device?.ModelNumber, device?.ModelName, exception);
             }
 
             return null;
