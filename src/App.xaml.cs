@@ -24,13 +24,13 @@ namespace GalsaRex
         public static void CheckForSoftwareUpdate()
         {
             string autoCheckForUpdate = ConfigurationManager.AppSettings["CheckForUpdates"];
-            bool boolbuf = true;
-            if (!Boolean.TryParse(autoCheckForUpdate, out boolbuf))
+            bool checkForUpdates = true;
+            if (!Boolean.TryParse(autoCheckForUpdate, out checkForUpdates))
             {
-                boolbuf = true;
+                checkForUpdates = true;
             }
 
-            if (boolbuf)
+            if (checkForUpdates)
             {
                 SoftwareUpdateDlg.CheckForUpdate(false);
             }
@@ -150,11 +150,11 @@ namespace GalsaRex
             {
                 // The Mutex constructor sets this flag to true only when this call created the
                 // mutex. False means another instance already owns it, so this one shuts down.
-                bool isACopyRunning = false;
+                bool createdNew = false;
                 // The mutex is kept in a static field so it stays alive for the whole process. The
                 // named mutex is what blocks a second instance.
-                App._singleton = new Mutex(true, @"GalsaRex{CEDC5347-3605-4C93-A5A9-3988A02EAA57}", out isACopyRunning);
-                if (!isACopyRunning)
+                App._singleton = new Mutex(true, @"GalsaRex{CEDC5347-3605-4C93-A5A9-3988A02EAA57}", out createdNew);
+                if (!createdNew)
                 {
                     Shutdown();
                     return;
@@ -217,7 +217,7 @@ namespace GalsaRex
                     if (arg.ToLower().StartsWith("locale"))
                     {
                         string[] split = arg.Split(new char[] { ' ', '\r', '\n', '=' }, StringSplitOptions.RemoveEmptyEntries);
-                        string argValue = split[0];
+                        string argName = split[0];
                         string argData = split.Length > 1 ? split[1] : string.Empty;
                         if (!string.IsNullOrEmpty(argData))
                         {

@@ -89,7 +89,7 @@ namespace GalsaRex
                 // throws into the catch. The result is a header-only panel.
                 WDUPnP.Device device = value as WDUPnP.Device;
 
-                StackPanel treeViewItem = new StackPanel();
+                StackPanel toolTipPanel = new StackPanel();
                 SolidColorBrush Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 134, 134, 134));
 
                 try
@@ -99,18 +99,18 @@ namespace GalsaRex
                     deviceInfo.FontWeight = FontWeights.Bold;
                     deviceInfo.Text = LocaleMgr.Instance.LookupString("DEVICE_DETAILS_lbl");
                     deviceInfo.HorizontalAlignment = HorizontalAlignment.Center;
-                    treeViewItem.Children.Add(deviceInfo);
+                    toolTipPanel.Children.Add(deviceInfo);
                     Rectangle hr = new Rectangle();
                     hr.Fill = Foreground;
                     hr.Height = 2;
                     hr.Margin = new Thickness(0, 2, 0, 2);
-                    treeViewItem.Children.Add(hr);
+                    toolTipPanel.Children.Add(hr);
                     Grid grid = new Grid();
                     ColumnDefinition col1 = new ColumnDefinition();
                     col1.Width = GridLength.Auto;
                     grid.ColumnDefinitions.Add(col1);
                     grid.ColumnDefinitions.Add(new ColumnDefinition());
-                    treeViewItem.Children.Add(grid);
+                    toolTipPanel.Children.Add(grid);
 
                     AddGridRow(Foreground, grid, LocaleMgr.Instance.LookupString("DESCRIPTION_lbl"), new string[] { device.ModelDescription }, true);
                     AddGridRow(Foreground, grid, LocaleMgr.Instance.LookupString("MANUFACTURE_lbl"), new string[] { device.Manufacturer }, false);
@@ -136,7 +136,7 @@ namespace GalsaRex
                     AddGridRow(Foreground, grid, LocaleMgr.Instance.LookupString("IP_lbl"), new string[] { device.IP }, false);
                 }
                 catch { }
-                return treeViewItem;
+                return toolTipPanel;
             }
 
             return null;

@@ -30,31 +30,31 @@ namespace GalsaRex
                 var text = string.Empty;
                 var device = value as WDUPnP.Device;
                 var setting = ConfigurationManager.AppSettings["MediaRenderer"];
-                var values = string.IsNullOrWhiteSpace(setting) ? new string[] { } : setting.ToLower().Split(new[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
+                var mediaRenderer = string.IsNullOrWhiteSpace(setting) ? new string[] { } : setting.ToLower().Split(new[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
                 
                 setting = ConfigurationManager.AppSettings["MediaServer"];
-                var values2 = string.IsNullOrWhiteSpace(setting) ? new string[] { } : setting.ToLower().Split(new[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
+                var mediaServer = string.IsNullOrWhiteSpace(setting) ? new string[] { } : setting.ToLower().Split(new[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
 
                 setting = ConfigurationManager.AppSettings["MediaPlayer"];
-                var values3 = string.IsNullOrWhiteSpace(setting) ? new string[] { } : setting.ToLower().Split(new[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
+                var mediaPlayer = string.IsNullOrWhiteSpace(setting) ? new string[] { } : setting.ToLower().Split(new[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
 
                 setting = ConfigurationManager.AppSettings["NetworkAttachedStorage"];
-                var values4 = string.IsNullOrWhiteSpace(setting) ? new string[] { } : setting.ToLower().Split(new[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
+                var NAS = string.IsNullOrWhiteSpace(setting) ? new string[] { } : setting.ToLower().Split(new[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
 
                 setting = ConfigurationManager.AppSettings["InternetGateway"];
-                var values5 = string.IsNullOrWhiteSpace(setting) ? new string[] { } : setting.ToLower().Split(new[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
+                var IG = string.IsNullOrWhiteSpace(setting) ? new string[] { } : setting.ToLower().Split(new[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
 
                 // The order of the checks decides the result when a type is listed under more than
                 // one setting. MediaRenderer wins, then MediaServer, MediaPlayer, NAS and gateway.
-                if (values.Contains(device.Type.ToLower()))
+                if (mediaRenderer.Contains(device.Type.ToLower()))
                     text = WDLocale.LocaleMgr.Instance.LookupString("MEDIARENDERER_TEXT_inf");
-                else if (values2.Contains(device.Type.ToLower()))
+                else if (mediaServer.Contains(device.Type.ToLower()))
                     text = WDLocale.LocaleMgr.Instance.LookupString("MEDIASERVER_TEXT_inf");
-                else if (values3.Contains(device.Type.ToLower()))
+                else if (mediaPlayer.Contains(device.Type.ToLower()))
                     text = WDLocale.LocaleMgr.Instance.LookupString("MEDIAPLAYER_TEXT_inf");
-                else if (values4.Contains(device.Type.ToLower()))
+                else if (NAS.Contains(device.Type.ToLower()))
                     text = WDLocale.LocaleMgr.Instance.LookupString("NAS_TEXT_inf");
-                else if (values5.Contains(device.Type.ToLower()))
+                else if (IG.Contains(device.Type.ToLower()))
                     text = WDLocale.LocaleMgr.Instance.LookupString("IG_TEXT_inf");
 
                 // An unmatched type gives an empty string, not null, so the binding shows blank

@@ -224,16 +224,16 @@ namespace GalsaRex
             // The flags always include updating the profile and saving credentials (0x1 + 0x1000 =
             // 0x1001). A Windows prompt adds 0x18, giving 0x1019. The savecredentials argument
             // does not change the flags.
-            int key = CONNECT_UPDATE_PROFILE;
+            int flags = CONNECT_UPDATE_PROFILE;
 
-            key += CONNECT_CMD_SAVECRED;
+            flags += CONNECT_CMD_SAVECRED;
 
             if (requestPasswordThroughWindows)
-                key += (CONNECT_INTERACTIVE + CONNECT_PROMPT);
+                flags += (CONNECT_INTERACTIVE + CONNECT_PROMPT);
 
             try
             {
-                return WNetAddConnection2(NetworkResource, zeroTermOfPassword, user, key);
+                return WNetAddConnection2(NetworkResource, zeroTermOfPassword, user, flags);
             }
             finally
             {
