@@ -244,8 +244,7 @@ namespace GalsaRex
             try
             {
                 // save location for next app run
-                System.Drawing.Point local_point = new System.Drawing.Point((int)Convert.ToInt32(this.Left), (int)Convert.ToInt32(this.Top));
-                Properties.Settings.Default.location = local_point;
+                Properties.Settings.Default.location = new System.Drawing.Point(Convert.ToInt32(this.Left), Convert.ToInt32(this.Top));
                 Properties.Settings.Default.Save();
             }
             catch { }
@@ -807,14 +806,15 @@ namespace GalsaRex
         }
 
         /// <summary>
-        /// 0xffffffff stands for no status when the device does not offer the identify service.
+        /// UInt32.MaxValue stands for no status when the device does not offer the identify
+        /// service.
         /// </summary>
         public uint LEDStatus
         {
             get
             {
                 if (!CanToggleIdentifyLED)
-                    return 0xffffffff;
+                    return UInt32.MaxValue;
 
                 return DevicesPage.GetLEDStatus(CurrentDevice);
             }

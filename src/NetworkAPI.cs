@@ -211,7 +211,7 @@ namespace GalsaRex
         /// </summary>
         public static int MapNetworkDrive(string unc, string drive, string user, SecureString password, bool savecredentials, bool requestPasswordThroughWindows)
         {
-            NETRESOURCE NetworkResource = new NETRESOURCE((ResourceScope)0, ResourceType.RESOURCETYPE_DISK, ResourceDisplayType.RESOURCEDISPLAYTYPE_GENERIC, (ResourceUsage)0, drive, unc, null, null);
+            NETRESOURCE NetworkResource = new NETRESOURCE(0, ResourceType.RESOURCETYPE_DISK, ResourceDisplayType.RESOURCEDISPLAYTYPE_GENERIC, 0, drive, unc, null, null);
             NetworkResource.dwType = ResourceType.RESOURCETYPE_DISK;
             NetworkResource.lpLocalName = drive;
             NetworkResource.lpRemoteName = unc;

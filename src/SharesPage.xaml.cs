@@ -62,7 +62,7 @@ namespace GalsaRex
         private static void OnMapNetworkDriveResult(int result, string share, string letter, ShareInfo info)
         {
             // Return the Cursor and Content to normal.
-            (Application.Current.MainWindow as MainWindow).Cursor = null;
+            Application.Current.MainWindow.Cursor = null;
             ((UIElement)Application.Current.MainWindow.Content).IsEnabled = true;
 
             // Update the Share List or display any errors.

@@ -85,36 +85,36 @@ namespace GalsaRex
 
         static void OnMapSharesFinished(Boolean success)
         {
-            (Application.Current.MainWindow as Window).Cursor = null;
+            Application.Current.MainWindow.Cursor = null;
             ((UIElement)Application.Current.MainWindow.Content).IsEnabled = true;
             if (!success)
             {
                 MessageBox.Show(Application.Current.MainWindow, LocaleMgr.Instance.LookupString("CREATESHARENOMOREDRIVELETTERS_inf", "Default"),
-                                (Application.Current.MainWindow as Window).Title, MessageBoxButton.OK, MessageBoxImage.None);
+                                Application.Current.MainWindow.Title, MessageBoxButton.OK, MessageBoxImage.None);
             }
         }
 
         static void OnDisplayResult(Int32 result)
         {
-            (Application.Current.MainWindow as Window).Cursor = null;
+            Application.Current.MainWindow.Cursor = null;
             ((UIElement)Application.Current.MainWindow.Content).IsEnabled = true;
             String errorMessage = LocaleMgr.GetErrorMessage(result, LocaleMgr.Instance.CultureName);
-            MessageBox.Show(Application.Current.MainWindow as Window, errorMessage, (Application.Current.MainWindow as Window).Title,
+            MessageBox.Show(Application.Current.MainWindow, errorMessage, Application.Current.MainWindow.Title,
                             MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
         static Boolean OnMapNetworkCredentials(String share)
         {
-            (Application.Current.MainWindow as Window).Cursor = null;
+            Application.Current.MainWindow.Cursor = null;
             ((UIElement)Application.Current.MainWindow.Content).IsEnabled = true;
             UserCredentials credentials = new UserCredentials();
-            credentials.FontFamily = (Application.Current.MainWindow as Window).FontFamily;
+            credentials.FontFamily = Application.Current.MainWindow.FontFamily;
             credentials.Owner = Application.Current.MainWindow;
             String[] parts = share.Split(new char[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries);
             credentials.PART_CONNECTINFO.Text = String.Format(LocaleMgr.Instance.LookupString("ENTERNETWORKPASSWORD_inf", "Default"), parts.Length > 0 ? parts[0] : share);
             if (credentials.ShowDialog() ?? false)
             {
-                (Application.Current.MainWindow as Window).Cursor = Cursors.Wait;
+                Application.Current.MainWindow.Cursor = Cursors.Wait;
                 ((UIElement)Application.Current.MainWindow.Content).IsEnabled = false;
                 return true;
             }
@@ -152,7 +152,7 @@ namespace GalsaRex
                     if (availableLetters.Count > 0)
                     {
                         Int32 result = NetworkAPI.MapNetworkDrive(path, availableLetters[0], UserCredentials.User, UserCredentials.Password, UserCredentials.RememberCredentials, false);
-                        switch ((NetworkAPI.ErrorCodes)(UInt32)result)
+                        switch ((NetworkAPI.ErrorCodes)result)
                         {
                             case NetworkAPI.ErrorCodes.ERROR_SUCCESS:
                                 share.DisplayLetter = availableLetters[0];
@@ -181,7 +181,7 @@ namespace GalsaRex
         void OnMapAllNetworkShares()
         {
             (Application.Current.MainWindow as MainWindow).PART_SharesTab.IsSelected = true;
-            (Application.Current.MainWindow as Window).Cursor = Cursors.Wait;
+            Application.Current.MainWindow.Cursor = Cursors.Wait;
             ((UIElement)Application.Current.MainWindow.Content).IsEnabled = false;
             List<ShareInfo> shares = new List<ShareInfo>(DeviceShares);
             Task.Factory.StartNew(MapNetworkDrives, new object[] { CurrentDevice.IP, shares });
@@ -208,12 +208,12 @@ namespace GalsaRex
 
         void OnDesktopShortcutCreated(Boolean result)
         {
-            (Application.Current.MainWindow as Window).Cursor = null;
+            Application.Current.MainWindow.Cursor = null;
             ((UIElement)Application.Current.MainWindow.Content).IsEnabled = true;
             if (!result)
             {
                 MessageBox.Show(Application.Current.MainWindow, LocaleMgr.Instance.LookupString("DESKTOPSHORTCUTCREATED_FAIL_inf", "Default"),
-                  (Application.Current.MainWindow as Window).Title,MessageBoxButton.OK, MessageBoxImage.None);
+                  Application.Current.MainWindow.Title,MessageBoxButton.OK, MessageBoxImage.None);
             }
         }
 
@@ -230,7 +230,7 @@ namespace GalsaRex
                 Application.Current.Dispatcher.BeginInvoke(new DesktopShortcutCreatedDelegate(OnDesktopShortcutCreated), DispatcherPriority.Background, new Object[] { result });
             };
 
-            (Application.Current.MainWindow as Window).Cursor = Cursors.Wait;
+            Application.Current.MainWindow.Cursor = Cursors.Wait;
             ((UIElement)Application.Current.MainWindow.Content).IsEnabled = false;
             String iconName = String.Empty;
             if(CurrentDevice.Manufacturer.Contains("ObsaVio Corporation"))
